@@ -41,6 +41,14 @@ public class jallaZaTests
     }
 
     [Fact]
+    public void TrendEndColourOnceTrendEndBarsHavePassed()
+    {
+        // 75 rises under TrendEndLevel 80; then 87.5, 93.75, 96.875 stay between the levels
+        Color[] colors = Rising(new jallaZa { Period = 2, NonTrendingLevel = 1, TrendingLevel = 100, TrendEndLevel = 80, TrendEndBars = 2 }, 5);
+        Assert.Equal(new[] { Color.Empty, Color.Blue, Color.Blue, Color.Violet, Color.Violet }, colors);
+    }
+
+    [Fact]
     public void LevelLines()
     {
         jallaZa indicator = new jallaZa { TrendingLevel = 70, NonTrendingLevel = 25, TrendEndLevel = 45 };

@@ -168,6 +168,7 @@ namespace NinjaTrader.Indicator
 
             if (Value.Count >= 2)
             {
+                trendEndBarCount++;
                 if (Value[0] < TrendEndLevel && Value[0] > Value[1])
                     trendEndBarCount = 0;
 
