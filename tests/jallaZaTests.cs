@@ -1,12 +1,48 @@
+using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Serialization;
+using Caltanex;
+using NinjaTrader.Cbi;
+using NinjaTrader.Gui.Chart;
 using NinjaTrader.Indicator;
 using Xunit;
 
 public class jallaZaTests
 {
+    static readonly int port = FreePort();
+
+    static jallaZaTests()
+    {
+        Server.Start(port);
+    }
+
+    static int FreePort()
+    {
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int free = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return free;
+    }
+
+    // Started on a 300 x 200 chart, with an empty user data folder and caltanex.com reached through a proxy on this machine
+    static jallaZa OnChart(jallaZa indicator, int proxyPort)
+    {
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", proxyPort);
+        Core.UserDataDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName + Path.DirectorySeparatorChar;
+        indicator.ChartControl = new ChartControl();
+        indicator.ChartControl.ChartPanel.Size = new Size(300, 200);
+        indicator.Start();
+        return indicator;
+    }
+
     // Each bar 1 higher: only +DM moves, so with Period 2 the ADX goes halfway to 100 a bar: 50, 75, 87.5, 93.75
     static Color[] Rising(jallaZa indicator, int bars)
     {
@@ -71,5 +107,59 @@ public class jallaZaTests
         Assert.Equal(Color.Violet, loaded.TrendEndColor);
         Assert.Equal(Color.FromArgb(128, Color.Red).ToArgb(), loaded.TrendingColor.ToArgb());
         Assert.Equal(Color.Black, loaded.NonTrendingColor);
+    }
+
+    [Fact]
+    public void LogoOnTheChart()
+    {
+        foreach (bool shortLogo in new[] { false, true })
+        {
+            jallaZa indicator = OnChart(new jallaZa { ShortLogo = shortLogo }, port);
+            Bitmap logo = new Bitmap(Core.UserDataDir + (shortLogo ? "caltanex.short.png" : "caltanex.logo.png"));
+            Assert.Equal(shortLogo ? 40 : 120, logo.Width);
+            Assert.Equal(logo.Size, indicator.ChartControl.ChartPanel.Controls.Cast<Control>().Single().Size);
+            Bitmap chart = new Bitmap(300, 200);
+            using (Graphics graphics = Graphics.FromImage(chart))
+                indicator.Plot(graphics, new Rectangle(0, 0, 300, 200), 0, 100);
+            Assert.Equal(0, chart.GetPixel(1, 200 - 30 - 18).ToArgb());
+            Assert.Equal(logo.GetPixel(0, 0), chart.GetPixel(2, 200 - 30 - 18));
+            indicator.Remove();
+            Assert.Empty(indicator.ChartControl.ChartPanel.Controls);
+        }
+    }
+
+    [Fact]
+    public void NoLogoToBeHad()
+    {
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        jallaZa indicator = OnChart(new jallaZa(), FreePort());
+        Assert.Contains("Logo does not exist or OS make-up not supported.", output.ToString());
+        Assert.Empty(indicator.ChartControl.ChartPanel.Controls);
+        indicator.AddBar(10, 8, 9);
+        Assert.Equal(50, indicator.Value[0]);
+    }
+
+    [Fact]
+    public void LogoClickOpensCaltanex()
+    {
+        jallaZa indicator = OnChart(new jallaZa(), port);
+        Control logo = indicator.ChartControl.ChartPanel.Controls[0];
+        MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic);
+        // Mono here has no URL handler: Process.Start of the site throws, where Windows opens the browser
+        Exception opened = Assert.Throws<TargetInvocationException>(() => click.Invoke(logo, new object[] { EventArgs.Empty }));
+        Assert.IsType<Win32Exception>(opened.InnerException);
+        indicator.Remove();
+        click.Invoke(logo, new object[] { EventArgs.Empty });
+    }
+
+    [Fact]
+    public void LicenceLookupAsksCaltanex()
+    {
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        Assert.Equal("refused", new jallaZa().getLL(122682));
+        Assert.Contains("check=a013a3496a354e780841fcd4043dc6cf&mid=" + NinjaTrader.License.MachineId + "&pid=122682", output.ToString());
     }
 }
