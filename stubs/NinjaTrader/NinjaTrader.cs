@@ -1,6 +1,6 @@
 // Stand-in for NinjaTrader 7's indicator API: only the members that jallaZa.cs uses, plus the few
 // through which a host (the tests, the example) drives an indicator as NinjaTrader does.
-// NinjaTrader's renderer is not rebuilt: plots and lines are kept, not drawn.
+// NinjaTrader's renderer is not rebuilt: nothing here draws.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
